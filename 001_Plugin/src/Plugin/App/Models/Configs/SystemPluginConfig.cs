@@ -1,0 +1,24 @@
+using System.Xml.Serialization;
+using Plugin.Sdk.Interfaces;
+using Plugin.Sdk.Services;
+using Plugin.Sdk.Wpf.Attributes;
+using Plugin.Sdk.Wpf.Helpers;
+using ReactiveUI.Fody.Helpers;
+
+namespace Plugin.App.Models.Configs
+{
+    /// <summary>
+    /// Конфигурация плагина.
+    /// </summary>
+    public class SystemPluginConfig
+    {
+        #region Properties
+
+        /// <summary>
+        /// Ключ организации.
+        /// </summary>
+        public string OrganizationKey { get; set; }
+
+        #endregion
+    }
+}

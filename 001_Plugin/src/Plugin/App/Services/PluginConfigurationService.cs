@@ -1,0 +1,36 @@
+using LazyCache;
+using Plugin.App.Models.Configs;
+using Plugin.Sdk.Services;
+using Resto.Front.Api;
+
+namespace Plugin.App.Services
+{
+    /// <summary>
+    /// Сервис для работы с системной конфигурацией плагина.
+    /// </summary>
+    public sealed class PluginConfigurationService : BaseConfigurationService<SystemPluginConfig>
+    {
+        /// <inheritdoc />
+        public PluginConfigurationService(IPluginIntegrationService integrationService, IAppCache appCache)
+            : base(integrationService, appCache, null)
+        {
+        }
+
+        /// <inheritdoc />
+        protected override string BaseConfigFileName => "base.config.xml";
+
+        /// <inheritdoc />
+        protected override string ConfigFileName => "config.xml";
+
+        /// <inheritdoc />
+        protected override SystemPluginConfig GetDefaultConfig()
+        {
+            var config = new SystemPluginConfig
+            {
+                OrganizationKey = "base"
+            };
+
+            return config;
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using Plugin.App.Interfaces;
+using Plugin.Sdk.Attributes;
+using Plugin.Sdk.Interfaces;
+using Resto.Front.Api;
+using Resto.Front.Api.UI;
+
+namespace Plugin.App.Services.RemoteTerminal
+{
+    /// <summary>
+    /// Обработчик нажатия кнопки поддержки.
+    /// </summary>
+    [Precreation]
+    public class SupportButtonHandler : IEventsHandler
+    {
+        private readonly IOperationService _operationService;
+        private readonly IViewService _viewService;
+
+        public SupportButtonHandler(IOperationService operationService, IViewService viewService)
+        {
+            _operationService = operationService;
+            _viewService = viewService;
+        }
+
+        public void Dispose()
+        {
+        }
+
+        #region Event handlers
+
+        private void OnSupportButtonPressed((IViewManager, IReceiptPrinter) tuple)
+        {
+            _viewService.ShowSupportQR(_operationService.GetHostTerminal().Id.ToString());
+        }
+
+        #endregion
+    }
+}
