@@ -1,9 +1,7 @@
 using System.Xml.Serialization;
 using Plugin.Sdk.Interfaces;
 using Plugin.Sdk.Services;
-using Plugin.Sdk.Wpf.Attributes;
 using Plugin.Sdk.Wpf.Helpers;
-using ReactiveUI.Fody.Helpers;
 
 namespace Plugin.App.Models.Configs
 {

@@ -1,3 +1,4 @@
+using System;
 using Plugin.App.Interfaces;
 using Plugin.Sdk.Attributes;
 using Plugin.Sdk.Interfaces;
@@ -14,15 +15,18 @@ namespace Plugin.App.Services.RemoteTerminal
     {
         private readonly IOperationService _operationService;
         private readonly IViewService _viewService;
+        private readonly IDisposable _supportButton;
 
         public SupportButtonHandler(IOperationService operationService, IViewService viewService)
         {
             _operationService = operationService;
             _viewService = viewService;
+            _supportButton = _operationService.AddButtonToPluginsMenu("Поддержка", OnSupportButtonPressed);
         }
 
         public void Dispose()
         {
+            _supportButton.Dispose();
         }
 
         #region Event handlers

@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Threading;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
+using ReactiveUI.SourceGenerators;
 using QRCoder;
 using QRCoder.Xaml;
 using Plugin.Sdk.Wpf.ViewModels;
@@ -18,7 +18,7 @@ namespace Plugin.App.Wpf.ViewModels
     /// <summary>
     /// ViewModel окна QR кода.
     /// </summary>
-    public class SupportQRViewModel : ReactiveObject, IRoutableViewModel
+    public partial class SupportQRViewModel : ReactiveObject, IRoutableViewModel
     {
         #region Fields
 
@@ -30,7 +30,7 @@ namespace Plugin.App.Wpf.ViewModels
 
         #region Properties
 
-        [Reactive] public DrawingImage QrCodeSource { get; set; }
+        [Reactive] public partial DrawingImage QrCodeSource { get; set; }
 
         public Dispatcher Dispatcher => (HostScreen as AppRouterScreen).View.Dispatcher;
 
