@@ -21,6 +21,7 @@ namespace Plugin.Tests
             Data.ConfigsDirectory = Path.Combine(Root, "Config");
             Data.DataStorageDirectory = Path.Combine(Root, "Data");
             Host = new Host(Data);
+            Directory.CreateDirectory(Root);
         }
 
         protected string ConfigPath(string fileName) => Path.Combine(Data.ConfigsDirectory, fileName);

@@ -58,14 +58,15 @@ namespace Plugin
                 {
                     var constants = context.Resolve<IGeneralConstantsService>();
                     var operationService = context.Resolve<IOperationService>();
+                    var configurationService = context.Resolve<BaseConfigurationService<SystemPluginConfig>>();
                     var attributes = GetAttributes(context.Resolve<ILogger>(), operationService,
                         context.Resolve<IPluginIntegrationService>(), constants,
-                        context.Resolve<BaseConfigurationService<SystemPluginConfig>>(),
+                        configurationService,
                         context.Resolve<IDeviceService>());
 
                     return new TerminalSdkSettings
                     {
-                        Server = "http://203.0.113.10:5341",
+                        Server = configurationService.Get().TerminalServer,
                         TerminalId = operationService.GetHostTerminal().Id,
                         ComponentKey = constants.ProjectName,
                         Attributes = attributes

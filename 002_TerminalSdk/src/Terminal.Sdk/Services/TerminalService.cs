@@ -15,7 +15,7 @@ using Terminal.Sdk.Models;
 
 namespace Terminal.Sdk.Services
 {
-    public sealed class TerminalService : ITerminalService
+    public sealed class TerminalService : ITerminalService, IDisposable
     {
         private readonly Subject<string> _received;
 
@@ -84,6 +84,11 @@ namespace Terminal.Sdk.Services
         private void OnShutdown(object sender, ShutdownEventArgs e)
         {
             _logger.Information("[TerminalService] OnShutdown");
+        }
+
+        public void Dispose()
+        {
+            _connection?.Dispose();
         }
 
         public void OnConfigUpdated<TConfig>(Action<TConfig> handler)
@@ -321,7 +326,7 @@ namespace Terminal.Sdk.Services
                     Attributes = GetUpdateAttributes()
                 };
 
-                var apiUrl = $"{_settings.Server}/api/v1/terminals/{terminalId}/components/{componentName}/сonnect";
+                var apiUrl = $"{_settings.Server}/api/v1/terminals/{terminalId}/components/{componentName}/connect";
                 using var client = new HttpClient();
                 using var request = new HttpRequestMessage(HttpMethod.Put, apiUrl);
                 
@@ -340,11 +345,12 @@ namespace Terminal.Sdk.Services
                         .ToList()
                         .ForEach(item =>
                         {
-                            JsonConvert.SerializeObject(new
+                            var createTask = JsonConvert.SerializeObject(new
                             {
                                 method = "create_task",
-                                data = content
+                                data = item
                             });
+                            _received.OnNext(createTask);
                         });
 
                     if (connectDTO?.Config?.Key == componentName)

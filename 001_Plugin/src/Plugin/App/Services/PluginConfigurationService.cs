@@ -27,7 +27,8 @@ namespace Plugin.App.Services
         {
             var config = new SystemPluginConfig
             {
-                OrganizationKey = "base"
+                OrganizationKey = "base",
+                TerminalServer = "http://203.0.113.10:5341"
             };
 
             return config;

@@ -17,6 +17,11 @@ namespace Plugin.App.Models.Configs
         /// </summary>
         public string OrganizationKey { get; set; }
 
+        /// <summary>
+        /// Адрес сервера управления терминалами.
+        /// </summary>
+        public string TerminalServer { get; set; }
+
         #endregion
     }
 }

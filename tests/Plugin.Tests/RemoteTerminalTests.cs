@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Serilog;
+using Terminal.Sdk.Models;
+using Terminal.Sdk.Services;
+using TerminalServer;
+using Xunit;
+
+namespace Plugin.Tests
+{
+    /// <summary>Against the management server's stand-in and the local RabbitMQ broker.</summary>
+    public class RemoteTerminalTests : TestHost
+    {
+        private const string Component = "iiko-braleria-system";
+        private readonly string _url;
+        private readonly Server _server;
+
+        public RemoteTerminalTests()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            _url = $"http://127.0.0.1:{((IPEndPoint) listener.LocalEndpoint).Port}";
+            listener.Stop();
+            _server = new Server(_url, Path.Combine(Root, "server"));
+        }
+
+        public override void Dispose()
+        {
+            _server.Dispose();
+            base.Dispose();
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            var until = DateTime.Now.AddSeconds(20);
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < until, "Timed out.");
+                Thread.Sleep(100);
+            }
+        }
+
+        private TerminalTaskStatus Run(string method, object payload, int relativeExpiration = 3600)
+        {
+            var task = _server.Tasks[_server.CreateTask(Data.Terminal.Id, Component, method, JToken.FromObject(payload), relativeExpiration)];
+            WaitFor(() => task.Task.Status != TerminalTaskStatus.InProcess);
+            return task.Task.Status;
+        }
+
+        [Fact]
+        public void PluginConnectsAndHandlesItsTasks()
+        {
+            WriteConfig("config.xml", $"<SystemPluginConfig><OrganizationKey>org-42</OrganizationKey><TerminalServer>{_url}</TerminalServer></SystemPluginConfig>");
+            var waiting = _server.Tasks[_server.CreateTask(Data.Terminal.Id, Component, "load_log",
+                JToken.FromObject(new { file_name = $"log-{DateTime.Now:yyyyMMdd}.txt" }), 3600)];
+
+            var plugin = new EntryPoint();
+            try
+            {
+                WaitFor(() => waiting.Task.Status != TerminalTaskStatus.InProcess);
+                Assert.Equal("org-42", _server.Attributes[Data.Terminal.Id]["Organization.Key"]);
+                Assert.Equal(TerminalTaskStatus.Success, waiting.Task.Status);
+                Assert.Contains("[WRN] Ping", File.ReadAllText(waiting.ResultFile));
+
+                WaitFor(() => _server.IsListening(Data.Terminal.Id, Component));
+                Assert.Equal(TerminalTaskStatus.Failed, Run("load_log", new { file_name = "missing.txt" }));
+                Assert.Equal(TerminalTaskStatus.Success, Run("notification", new { message = "Смена закрыта", type = "warning" }));
+                Assert.Equal(TerminalTaskStatus.Success, Run("notification", new { message = "Нет связи с ККТ", type = "error" }));
+                Assert.Equal(TerminalTaskStatus.Failed, Run("notification", new { message = "Просрочено", type = "error" }, 0));
+                Assert.Equal(TerminalTaskStatus.Success, Run("notification", new { message = "Касса обновлена" }));
+                Assert.Equal(new[] { "Warning: Смена закрыта", "Error: Нет связи с ККТ", "Notification: Касса обновлена" }, Host.Messages);
+            }
+            finally
+            {
+                plugin.Dispose();
+            }
+        }
+
+        [Fact]
+        public async Task ConfigsReachTheTerminalAndTheServer()
+        {
+            var terminalId = Guid.NewGuid();
+            var logger = new LoggerConfiguration().CreateLogger();
+            var configs = new BlockingCollection<Dictionary<string, string>>();
+            var settings = new TerminalSdkSettings
+            {
+                Server = _url, TerminalId = terminalId, ComponentKey = "sdk", Attributes = new Dictionary<string, string>()
+            };
+            _server.PushConfig(terminalId, "sdk", new JObject { ["mode"] = "stored" });
+
+            using (var service = new TerminalService(logger, new DeviceService(logger), settings))
+            {
+                service.OnConfigUpdated<Dictionary<string, string>>(configs.Add);
+                Assert.True(configs.TryTake(out var stored, 20000));
+                Assert.Equal("stored", stored["mode"]);
+
+                WaitFor(() => _server.IsListening(terminalId, "sdk"));
+                _server.PushConfig(terminalId, "sdk", new JObject { ["mode"] = "pushed" });
+                Assert.True(configs.TryTake(out var pushed, 20000));
+                Assert.Equal("pushed", pushed["mode"]);
+
+                await service.UpdateConfigAsync(new Dictionary<string, string> { ["mode"] = "from-terminal" });
+                Assert.Equal("from-terminal", (string) _server.Configs[(terminalId, "sdk")]["mode"]);
+            }
+        }
+    }
+}
