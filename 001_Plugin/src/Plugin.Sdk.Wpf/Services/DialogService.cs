@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reactive.Concurrency;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows;
@@ -59,6 +60,9 @@ namespace Plugin.Sdk.Wpf.Services
                 Width = area.Width,
                 Height = area.Height
             };
+
+            // Команды ReactiveUI уведомляют окно в его потоке.
+            RxApp.MainThreadScheduler = new DispatcherScheduler(window.Dispatcher);
 
             var hostScreen = new AppRouterScreen(window);
             var viewModel = PluginContext.Container.Resolve<TViewModel>(
