@@ -24,7 +24,7 @@ namespace TerminalServer
     {
         public Guid TerminalId { get; set; }
         public string Component { get; set; }
-        public TerminalTask<JToken> Task { get; set; }
+        public TerminalTask<object> Task { get; set; }
         public string Result { get; set; }
         public string ResultFile { get; set; }
     }
@@ -57,7 +57,7 @@ namespace TerminalServer
 
         public Guid CreateTask(Guid terminalId, string component, string method, JToken payload, int relativeExpiration)
         {
-            var task = new TerminalTask<JToken>
+            var task = new TerminalTask<object>
             {
                 Id = Guid.NewGuid(),
                 Method = method,
@@ -68,7 +68,7 @@ namespace TerminalServer
             };
 
             Tasks[task.Id] = new ServerTask { TerminalId = terminalId, Component = component, Task = task };
-            Publish(terminalId, component, new TerminalMessage<TerminalTask<JToken>> { Method = "create_task", Data = task });
+            Publish(terminalId, component, new TerminalMessage<TerminalTask<object>> { Method = "create_task", Data = task });
 
             return task.Id;
         }
@@ -181,15 +181,7 @@ namespace TerminalServer
                 Tasks = Tasks.Values
                     .Where(item => item.TerminalId == terminalId && item.Component == component &&
                                    item.Task.Status == TerminalTaskStatus.InProcess)
-                    .Select(item => new TerminalTask<object>
-                    {
-                        Id = item.Task.Id,
-                        Method = item.Task.Method,
-                        Status = item.Task.Status,
-                        CreatedAt = item.Task.CreatedAt,
-                        RelativeExpiration = item.Task.RelativeExpiration,
-                        Payload = item.Task.Payload
-                    })
+                    .Select(item => item.Task)
                     .ToArray()
             };
         }
