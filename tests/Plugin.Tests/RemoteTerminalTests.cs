@@ -8,6 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Serilog;
+using Terminal.Sdk.Interfaces;
 using Terminal.Sdk.Models;
 using Terminal.Sdk.Services;
 using TerminalServer;
@@ -83,11 +84,26 @@ namespace Plugin.Tests
             }
         }
 
+        /// <summary>A device whose data waits for the test's subscription: the connect answer's config goes to subscribers of that moment.</summary>
+        private sealed class SubscribedFirstDevice : IDeviceService
+        {
+            public readonly ManualResetEventSlim Subscribed = new ManualResetEventSlim();
+            public string TryGetMacAddress() => Subscribed.Wait(20000) ? "02:00:00:00:00:01" : null;
+            public Guid TryGetDeviceGuid() => Guid.Empty;
+            public DeviceProcessor GetDeviceProcessor() => new DeviceProcessor();
+            public DeviceSystemEnclosure GetDeviceSystemEnclosure() => new DeviceSystemEnclosure();
+            public DeviceComputerSystem GetDeviceComputerSystem() => new DeviceComputerSystem();
+            public DeviceOperatingSystem GetDeviceOperatingSystem() => new DeviceOperatingSystem();
+            public DeviceDiskDrive GetDeviceDiskDrive() => new DeviceDiskDrive();
+            public DeviceBIOS GetDeviceBIOS() => new DeviceBIOS();
+            public bool CheckAccessWin32ProcessInstances() => false;
+        }
+
         [Fact]
         public async Task ConfigsReachTheTerminalAndTheServer()
         {
             var terminalId = Guid.NewGuid();
-            var logger = new LoggerConfiguration().CreateLogger();
+            var device = new SubscribedFirstDevice();
             var configs = new BlockingCollection<Dictionary<string, string>>();
             var settings = new TerminalSdkSettings
             {
@@ -95,9 +111,10 @@ namespace Plugin.Tests
             };
             _server.PushConfig(terminalId, "sdk", new JObject { ["mode"] = "stored" });
 
-            using (var service = new TerminalService(logger, new DeviceService(logger), settings))
+            using (var service = new TerminalService(new LoggerConfiguration().CreateLogger(), device, settings))
             {
                 service.OnConfigUpdated<Dictionary<string, string>>(configs.Add);
+                device.Subscribed.Set();
                 Assert.True(configs.TryTake(out var stored, 20000));
                 Assert.Equal("stored", stored["mode"]);
 
