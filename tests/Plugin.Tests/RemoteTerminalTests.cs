@@ -21,7 +21,7 @@ namespace Plugin.Tests
     {
         private const string Component = "iiko-braleria-system";
         private readonly string _url;
-        private readonly Server _server;
+        private Server _server;
 
         public RemoteTerminalTests()
         {
@@ -72,6 +72,7 @@ namespace Plugin.Tests
 
                 WaitFor(() => _server.IsListening(Data.Terminal.Id, Component));
                 Assert.Equal(TerminalTaskStatus.Failed, Run("load_log", new { file_name = "missing.txt" }));
+                Assert.Equal(TerminalTaskStatus.Failed, Run("load_log", new { file_name = "../../Config/config.xml" }));
                 Assert.Equal(TerminalTaskStatus.Success, Run("notification", new { message = "Смена закрыта", type = "warning" }));
                 Assert.Equal(TerminalTaskStatus.Success, Run("notification", new { message = "Нет связи с ККТ", type = "error" }));
                 Assert.Equal(TerminalTaskStatus.Failed, Run("notification", new { message = "Просрочено", type = "error" }, 0));
@@ -99,6 +100,7 @@ namespace Plugin.Tests
             public bool CheckAccessWin32ProcessInstances() => false;
         }
 
+        /// <summary>The server is down at the terminal's start; a config of the wrong type comes before the pushed one.</summary>
         [Fact]
         public async Task ConfigsReachTheTerminalAndTheServer()
         {
@@ -109,16 +111,20 @@ namespace Plugin.Tests
             {
                 Server = _url, TerminalId = terminalId, ComponentKey = "sdk", Attributes = new Dictionary<string, string>()
             };
-            _server.PushConfig(terminalId, "sdk", new JObject { ["mode"] = "stored" });
+            _server.Dispose();
 
             using (var service = new TerminalService(new LoggerConfiguration().CreateLogger(), device, settings))
             {
                 service.OnConfigUpdated<Dictionary<string, string>>(configs.Add);
                 device.Subscribed.Set();
+                Thread.Sleep(1000);
+                _server = new Server(_url, Path.Combine(Root, "server"));
+                _server.PushConfig(terminalId, "sdk", new JObject { ["mode"] = "stored" });
                 Assert.True(configs.TryTake(out var stored, 20000));
                 Assert.Equal("stored", stored["mode"]);
 
                 WaitFor(() => _server.IsListening(terminalId, "sdk"));
+                _server.PushConfig(terminalId, "sdk", new JObject { ["mode"] = new JObject() });
                 _server.PushConfig(terminalId, "sdk", new JObject { ["mode"] = "pushed" });
                 Assert.True(configs.TryTake(out var pushed, 20000));
                 Assert.Equal("pushed", pushed["mode"]);

@@ -6,6 +6,7 @@ namespace Awesome.Worker.Base
 {
     /// <summary>
     /// Базовый воркер: выполняет <see cref="Elapsed"/> сразу при запуске и далее с заданным интервалом.
+    /// С autoStart первый запуск — через интервал: из конструктора базы поля наследника ещё не заданы.
     /// </summary>
     public abstract class BaseWorker : IDisposable
     {
@@ -21,7 +22,8 @@ namespace Awesome.Worker.Base
 
             if (autoStart)
             {
-                Start();
+                Logger.Information("[{Worker}] Started with interval {Interval}", _name, _interval);
+                _timer = new Timer(_ => OnTimer(), null, _interval, _interval);
             }
         }
 
@@ -40,7 +42,22 @@ namespace Awesome.Worker.Base
         {
             Logger.Information("[{Worker}] Started with interval {Interval}", _name, _interval);
             Elapsed();
-            _timer = new Timer(_ => Elapsed(), null, _interval, _interval);
+            _timer = new Timer(_ => OnTimer(), null, _interval, _interval);
+        }
+
+        /// <summary>
+        /// Тик таймера: исключение <see cref="Elapsed"/> логируется, а не завершает процесс.
+        /// </summary>
+        private void OnTimer()
+        {
+            try
+            {
+                Elapsed();
+            }
+            catch (Exception e)
+            {
+                Logger.Error(e, "[{Worker}] {ErrorMessage}", _name, e.Message);
+            }
         }
 
         /// <summary>

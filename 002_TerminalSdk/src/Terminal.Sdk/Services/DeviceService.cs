@@ -44,7 +44,7 @@ namespace Terminal.Sdk.Services
                 var bytes = Encoding.UTF8.GetBytes(hash);
 
                 var sha256 = new SHA256Managed();
-                var seed = Convert.ToBase64String(sha256.ComputeHash(bytes)).GetHashCode();
+                var seed = BitConverter.ToInt32(sha256.ComputeHash(bytes), 0);
                 var random = new Random(seed);
 
                 var buffer = new byte[16];

@@ -9,6 +9,7 @@ using System.Net.Http;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Terminal.Sdk.Interfaces;
 using Terminal.Sdk.Models;
@@ -28,6 +29,10 @@ namespace Terminal.Sdk.Services
         private IConnection _connection;
         private IModel _channel;
         private EventingBasicConsumer _consumer;
+        private UpdateAttributeBody[] _attributes;
+
+        private static readonly TimeSpan ReconnectDelay = TimeSpan.FromSeconds(10);
+        private readonly CancellationTokenSource _disposed = new CancellationTokenSource();
 
         public TerminalService(
             ILogger logger
@@ -41,42 +46,48 @@ namespace Terminal.Sdk.Services
             _received = new Subject<string>();
             Task.Run(async () =>
             {
-                try
+                // Пока сервер или брокер недоступны, подключение повторяется до Dispose.
+                while (!_disposed.IsCancellationRequested)
                 {
-                    var terminalId = _settings.TerminalId;
-                    var componentName = _settings.ComponentKey;
-                    var queueName = $"{terminalId}-{componentName}";
-
-                    var connectDto = await ConnectAsync(terminalId, componentName);
-
-                    var rabbitMqConfig = connectDto.RabbitMqConfig;
-                    var factory = new ConnectionFactory
+                    try
                     {
-                        HostName = rabbitMqConfig.Host,
-                        VirtualHost = rabbitMqConfig.Vhost,
-                        Port = rabbitMqConfig.Port,
-                        UserName = rabbitMqConfig.User,
-                        Password = rabbitMqConfig.Password
-                    };
+                        var terminalId = _settings.TerminalId;
+                        var componentName = _settings.ComponentKey;
+                        var queueName = $"{terminalId}-{componentName}";
 
-                    _connection = factory.CreateConnection();
-                    _channel = _connection.CreateModel();
-                    _channel.QueueDeclare(
-                        queue: queueName
-                        , durable: true
-                        , exclusive: false
-                        , autoDelete: true
-                        , arguments: null);
+                        var connectDto = await ConnectAsync(terminalId, componentName);
 
-                    _consumer = new EventingBasicConsumer(_channel);
-                    _consumer.Received += OnReceived;
-                    _consumer.Shutdown += OnShutdown;
-                    _channel.BasicConsume(queue: queueName, autoAck: false, consumer: _consumer);
+                        var rabbitMqConfig = connectDto.RabbitMqConfig;
+                        var factory = new ConnectionFactory
+                        {
+                            HostName = rabbitMqConfig.Host,
+                            VirtualHost = rabbitMqConfig.Vhost,
+                            Port = rabbitMqConfig.Port,
+                            UserName = rabbitMqConfig.User,
+                            Password = rabbitMqConfig.Password
+                        };
 
-                }
-                catch (Exception e) 
-                {
-                    _logger.Error(e, "[TerminalService] {ErrorMessage}", e.Message);
+                        _connection = factory.CreateConnection();
+                        _channel = _connection.CreateModel();
+                        _channel.QueueDeclare(
+                            queue: queueName
+                            , durable: true
+                            , exclusive: false
+                            , autoDelete: true
+                            , arguments: null);
+
+                        _consumer = new EventingBasicConsumer(_channel);
+                        _consumer.Received += OnReceived;
+                        _consumer.Shutdown += OnShutdown;
+                        _channel.BasicConsume(queue: queueName, autoAck: false, consumer: _consumer);
+                        return;
+                    }
+                    catch (Exception e) 
+                    {
+                        _logger.Error(e, "[TerminalService] {ErrorMessage}", e.Message);
+                        _connection?.Dispose();
+                        await Task.Delay(ReconnectDelay, _disposed.Token);
+                    }
                 }
             });
         }
@@ -88,6 +99,7 @@ namespace Terminal.Sdk.Services
 
         public void Dispose()
         {
+            _disposed.Cancel();
             _connection?.Dispose();
         }
 
@@ -98,6 +110,8 @@ namespace Terminal.Sdk.Services
                 .AsObservable()
                 .Where(text => JsonConvert.DeserializeObject<TerminalMessage>(text).Method == "update_config")
                 .Select(text => JsonConvert.DeserializeObject<TerminalMessage<UpdateConfig<TConfig>>>(text).Data.Data)
+                .Do(_ => { }, e => _logger.Error(e, "[TerminalService] {ErrorMessage}", e.Message))
+                .Retry()
                 .Subscribe(item =>
                 {
                     _logger.Information("[TerminalService] Config received: {@Config}", item);
@@ -112,6 +126,8 @@ namespace Terminal.Sdk.Services
                 .AsObservable()
                 .Where(text => JsonConvert.DeserializeObject<TerminalMessage>(text).Method == "create_task")
                 .Where(text => JsonConvert.DeserializeObject<TerminalMessage<TerminalTask>>(text).Data.Method == methodName)
+                .Do(_ => { }, e => _logger.Error(e, "[TerminalService] {ErrorMessage}", e.Message))
+                .Retry()
                 .Subscribe(async text =>
                 {
                     var taskId = JsonConvert.DeserializeObject<TerminalMessage<TerminalTask>>(text).Data.Id;
@@ -323,7 +339,7 @@ namespace Terminal.Sdk.Services
             {
                 var connectBody = new ConnectBody
                 {
-                    Attributes = GetUpdateAttributes()
+                    Attributes = _attributes ??= GetUpdateAttributes()
                 };
 
                 var apiUrl = $"{_settings.Server}/api/v1/terminals/{terminalId}/components/{componentName}/connect";

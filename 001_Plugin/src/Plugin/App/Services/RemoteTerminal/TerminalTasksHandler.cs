@@ -37,7 +37,7 @@ namespace Plugin.App.Services.RemoteTerminal
         private void OnLoadLogTaskCreated(TerminalTask<LoadLogTaskPayload> task)
         {
             var filePath = Path.Combine(_integrationService.GetDataStorageDirectoryPath(), "Logs",
-                task.Payload.FileName);
+                Path.GetFileName(task.Payload.FileName));
 
             if (!File.Exists(filePath))
             {
