@@ -38,16 +38,6 @@ namespace Plugin.Tests
             base.Dispose();
         }
 
-        private static void WaitFor(Func<bool> condition)
-        {
-            var until = DateTime.Now.AddSeconds(20);
-            while (!condition())
-            {
-                Assert.True(DateTime.Now < until, "Timed out.");
-                Thread.Sleep(100);
-            }
-        }
-
         private TerminalTaskStatus Run(string method, object payload, int relativeExpiration = 3600)
         {
             var task = _server.Tasks[_server.CreateTask(Data.Terminal.Id, Component, method, JToken.FromObject(payload), relativeExpiration)];

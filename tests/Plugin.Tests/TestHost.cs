@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using FrontHost;
 using Newtonsoft.Json;
 using Xunit;
@@ -33,5 +34,15 @@ namespace Plugin.Tests
         }
 
         public virtual void Dispose() => Directory.Delete(Root, true);
+
+        public static void WaitFor(Func<bool> condition)
+        {
+            var until = DateTime.Now.AddSeconds(20);
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < until, "Timed out.");
+                Thread.Sleep(100);
+            }
+        }
     }
 }

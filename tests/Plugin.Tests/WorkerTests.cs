@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
 using Awesome.Worker.Base;
 using Serilog;
 using Xunit;
@@ -33,11 +32,7 @@ namespace Plugin.Tests
             using (var logger = new LoggerConfiguration().WriteTo.File(log).CreateLogger())
             using (var worker = new FailingWorker(logger))
             {
-                var until = DateTime.Now.AddSeconds(10);
-                while (worker.Runs.Count < 2 && DateTime.Now < until)
-                {
-                    Thread.Sleep(50);
-                }
+                TestHost.WaitFor(() => worker.Runs.Count >= 2);
             }
 
             Assert.Contains("[FailingWorker] Tick failed", File.ReadAllText(log));
