@@ -3,9 +3,8 @@ using Newtonsoft.Json;
 // ReSharper disable once CheckNamespace
 namespace Terminal.Sdk.Models
 {
-    public class TerminalMessage<TData> : TerminalMessage 
+    public class TerminalMessage<TData> : TerminalMessage
         where TData : class
-
     {
         [JsonProperty("data")]
         public TData Data { get; set; }
