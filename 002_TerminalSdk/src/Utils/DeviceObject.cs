@@ -12,7 +12,7 @@ namespace Terminal.Sdk.Models
         {
             try
             {
-                return ManagementObject[key] ?.ToString();
+                return ManagementObject[key]?.ToString();
             }
             catch (Exception ex)
             {

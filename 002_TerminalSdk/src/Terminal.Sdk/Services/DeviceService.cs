@@ -67,7 +67,7 @@ namespace Terminal.Sdk.Services
         {
             try
             {
-                var result = NetworkInterface
+                return NetworkInterface
                 .GetAllNetworkInterfaces()
                 .Where(nic => nic.OperationalStatus == OperationalStatus.Up &&
                     nic.NetworkInterfaceType != NetworkInterfaceType.Loopback)
@@ -77,8 +77,6 @@ namespace Terminal.Sdk.Services
                     .ToArray())
                 .Select(item => string.Join(":", item))
                 .FirstOrDefault();
-
-                return result;
             }
             catch (Exception ex)
             {
@@ -241,8 +239,8 @@ namespace Terminal.Sdk.Services
         {
             try
             {
-                var message = $"SELECT * FROM {className}";
-                using (var objectSearcher = new ManagementObjectSearcher(message))
+                var query = $"SELECT * FROM {className}";
+                using (var objectSearcher = new ManagementObjectSearcher(query))
                 {
                     var objectCollection = objectSearcher.Get();
                     using (var managementObject = objectCollection.OfType<ManagementObject>().FirstOrDefault())
@@ -254,12 +252,12 @@ namespace Terminal.Sdk.Services
                                 ManagementObject = managementObject
                             });
 
-                            _logger.Information("[Debug] Найдено устройство: {@Device}.\n  Для поиска использован запрос: {Query}", result, message);
+                            _logger.Information("[Debug] Найдено устройство: {@Device}.\n  Для поиска использован запрос: {Query}", result, query);
 
                             return result;
                         }
 
-                        throw new Exception($"Query: {message}");
+                        throw new Exception($"Query: {query}");
                     }
                 }
             }

@@ -347,39 +347,36 @@ namespace Terminal.Sdk.Services
                 using var request = new HttpRequestMessage(HttpMethod.Put, apiUrl);
                 
                 using var content = new StringContent(JsonConvert.SerializeObject(connectBody), Encoding.UTF8, "application/json");
-                {
-                    request.Content = content;
+                request.Content = content;
 
-                    using var response = await client.SendAsync(request);
-                    response.EnsureSuccessStatusCode();
-                    var result = await response.Content.ReadAsStringAsync();
-                    var connectDTO = JsonConvert.DeserializeObject<ConnectDTO>(result);
+                using var response = await client.SendAsync(request);
+                response.EnsureSuccessStatusCode();
+                var result = await response.Content.ReadAsStringAsync();
+                var connectDTO = JsonConvert.DeserializeObject<ConnectDTO>(result);
 
-                    connectDTO?.Tasks
-                        ?
-                        .Where(item => item?.Status == TerminalTaskStatus.InProcess)
-                        .ToList()
-                        .ForEach(item =>
-                        {
-                            var createTask = JsonConvert.SerializeObject(new
-                            {
-                                method = "create_task",
-                                data = item
-                            });
-                            _received.OnNext(createTask);
-                        });
-
-                    if (connectDTO?.Config?.Key == componentName)
+                connectDTO?.Tasks?
+                    .Where(item => item?.Status == TerminalTaskStatus.InProcess)
+                    .ToList()
+                    .ForEach(item =>
                     {
-                        var updateConfig = JsonConvert.SerializeObject(new
+                        var createTask = JsonConvert.SerializeObject(new
                         {
-                            method = "update_config",
-                            data = connectDTO.Config
+                            method = "create_task",
+                            data = item
                         });
-                        _received.OnNext(updateConfig);
-                    }
-                    return connectDTO;
+                        _received.OnNext(createTask);
+                    });
+
+                if (connectDTO?.Config?.Key == componentName)
+                {
+                    var updateConfig = JsonConvert.SerializeObject(new
+                    {
+                        method = "update_config",
+                        data = connectDTO.Config
+                    });
+                    _received.OnNext(updateConfig);
                 }
+                return connectDTO;
             }
             catch (Exception e)
             {
@@ -398,7 +395,7 @@ namespace Terminal.Sdk.Services
                     var content = Encoding.UTF8.GetString(body);
 
                     _logger.Information("EventingBasicConsumer Received Content: {content}", content);
-                    (_received as IObserver<string>).OnNext(content);
+                    _received.OnNext(content);
                 }
                 catch (Exception ex)
                 {
