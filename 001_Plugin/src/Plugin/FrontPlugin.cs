@@ -51,8 +51,6 @@ namespace Plugin
             builder.RegisterType<DeviceService>()
                 .As<IDeviceService>();
 
-            new TerminalSdkSettings();
-
             builder
                 .Register(context =>
                 {
@@ -74,8 +72,6 @@ namespace Plugin
                 })
                 .AsSelf()
                 .SingleInstance();
-
-
         }
 
         /// <inheritdoc />

@@ -25,13 +25,11 @@ namespace Plugin.App.Services
         /// <inheritdoc />
         protected override SystemPluginConfig GetDefaultConfig()
         {
-            var config = new SystemPluginConfig
+            return new SystemPluginConfig
             {
                 OrganizationKey = "base",
                 TerminalServer = "http://203.0.113.10:5341"
             };
-
-            return config;
         }
     }
 }

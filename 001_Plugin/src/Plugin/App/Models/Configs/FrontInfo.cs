@@ -24,7 +24,7 @@ namespace Plugin.App.Models.Configs
         public Guid TerminalId { get; set; }
 
         /// <summary>
-        /// Имяфронт клиента.
+        /// Имя фронт клиента.
         /// </summary>
         public string TerminalName { get; set; }
 

@@ -55,12 +55,10 @@ namespace Plugin.App.Wpf.ViewModels
             GenerateQrCodeCommand = ReactiveCommand.CreateFromObservable(GenerateQrCode);
             CloseCommand = ReactiveCommand.Create(Close);
 
-            var disposables = new CompositeDisposable();
+            _disposables = new CompositeDisposable();
 
-            disposables.Add(GenerateQrCodeCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
-            disposables.Add(CloseCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
-
-            _disposables = disposables;
+            _disposables.Add(GenerateQrCodeCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
+            _disposables.Add(CloseCommand.ThrownExceptions.Subscribe(ex => { _logger.Error(ex, ex.Message); }));
         }
 
         #region Commands
